@@ -1,0 +1,17 @@
+using System.Web;
+using System.Web.Security;
+using Bralezo.DBHelper.SimpleDBH;
+
+namespace Bralezo.DBHelper
+{
+    class Access
+    {
+        public Access()
+        {
+            
+        }
+
+
+    }
+    
+}

@@ -1,0 +1,6 @@
+namespace Bralezo.DBHelper
+{
+    class DB2
+    {
+    }
+}

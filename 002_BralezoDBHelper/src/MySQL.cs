@@ -1,0 +1,11 @@
+using MySql.Data.MySqlClient;
+
+namespace Bralezo.DBHelper
+{
+    class MySQL
+    {
+        public MySQL()
+        {
+        }
+    }
+}

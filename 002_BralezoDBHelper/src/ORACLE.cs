@@ -1,0 +1,18 @@
+using System.Web;
+using System.Web.Security;
+using Bralezo.DBHelper.SimpleDBH;
+
+
+
+namespace Bralezo.DBHelper
+{
+    class Oracle
+    {
+        public Oracle()
+        {
+            
+        }
+
+
+    }
+}
