@@ -831,5 +831,25 @@ namespace Bralezo.DBHelper.SimpleDBH
 
         #endregion
 
+        #region 批量插入数据
+        /// <summary>
+        /// 批量插入数据（不支持事务）, 每行调用一次 Insert
+        /// </summary>
+        /// <param name="tableName">目标表</param>
+        /// <param name="data">数据，数据表的列和目标表的列要一致，列名为字段名(可带 "|类型")</param>
+        public override void BulkInsert(string tableName, DataTable data)
+        {
+            string[] cols = new string[data.Columns.Count];
+            for (int i = 0; i < cols.Length; i++)
+            {
+                cols[i] = data.Columns[i].ColumnName;
+            }
+            foreach (DataRow row in data.Rows)
+            {
+                Insert(tableName, cols, row.ItemArray);
+            }
+        }
+        #endregion
+
     }
 }

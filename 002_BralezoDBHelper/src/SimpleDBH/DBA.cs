@@ -238,6 +238,12 @@ namespace Bralezo.DBHelper.SimpleDBH
                 case DatabaseType.ORACLE:
                     dba = new Oracle(connectionString);
                     break;
+                case DatabaseType.MYSQL:
+                    dba = new MySQL(connectionString);
+                    break;
+                case DatabaseType.ACCESS:
+                    dba = new Access(connectionString);
+                    break;
             }
             return dba;
         }

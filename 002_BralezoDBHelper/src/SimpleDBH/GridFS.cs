@@ -1,5 +1,4 @@
 using MongoDB.Driver;
-using MongoDB.Driver.Builders;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Bson;
 
@@ -11,12 +10,22 @@ namespace Bralezo.DBHelper.SimpleDBH
 
         public GridFS(string connString)
         {
+            this.connString = connString;
         }
 
         public bool Connection()
         {
-                
-            return true;
+            try
+            {
+                MongoUrl url = new MongoUrl(connString);
+                IMongoDatabase database = new MongoClient(url).GetDatabase(url.DatabaseName ?? "admin");
+                database.RunCommand<BsonDocument>(new BsonDocument("ping", 1));
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
         }
     }
 }

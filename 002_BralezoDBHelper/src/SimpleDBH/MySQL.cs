@@ -15,6 +15,11 @@ namespace Bralezo.DBHelper.SimpleDBH
         public MySQL(string connectionString)
         {
             this.CONN_STR = connectionString;
+            DICT_LANG2SQL_TYPE[DbType.String] = "VARCHAR";
+            DICT_LANG2SQL_TYPE[DbType.Int32] = "INT";
+            DICT_LANG2SQL_TYPE[DbType.Int64] = "BIGINT";
+            DICT_LANG2SQL_TYPE[DbType.DateTime] = "DATETIME";
+            DICT_LANG2SQL_TYPE[DbType.Object] = "TEXT";
             Connection();
         }
 
@@ -317,6 +322,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     )
                 {
                     cmd.CommandType = CommandType.StoredProcedure; IsP = true;
+                    cmd.CommandText = sql;
                 }
 
 
@@ -470,7 +476,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (this.inTransAction) cmd.Transaction = this.sqlTrans;
                 for (int i = 0; i < cls.Length; i++)
                 {
-                    cmd.Parameters.Add("@" + cls[i].ToString(), vas[i]);
+                    cmd.Parameters.AddWithValue("@" + cls[i].ToString(), vas[i]);
                 }
                 try
                 {
@@ -521,7 +527,7 @@ namespace Bralezo.DBHelper.SimpleDBH
 
                 for (int i = 0; i < cls.Length; i++)
                 {
-                    cmd.Parameters.Add("@" + cls[i].ToString(), vas[i]);
+                    cmd.Parameters.AddWithValue("@" + cls[i].ToString(), vas[i]);
                 }
 
                 try
@@ -821,7 +827,9 @@ namespace Bralezo.DBHelper.SimpleDBH
 
         public object GetSQLType(Type type)
         {
-            return null;
+            DbType dbType;
+            if (!Enum.TryParse(type.Name, out dbType) || !DICT_LANG2SQL_TYPE.ContainsKey(dbType)) dbType = DbType.Object;
+            return DICT_LANG2SQL_TYPE[dbType];
         }
 
         private static MySqlDbType GetColumnDbType(string type)

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Globalization;
+using System.Text;
+using System.Collections.Generic;
 using Oracle.DataAccess.Client;
 namespace Bralezo.DBHelper.SimpleDBH
 {
@@ -8,6 +10,8 @@ namespace Bralezo.DBHelper.SimpleDBH
     {
 
         public OracleConnection conn = null;
+        private OracleTransaction sqlTrans = null;
+        private bool inTransAction = false; //用于检测事务是否正在进行中
         /// <summary>
         /// 最后一次执行的非SQL语句,包含*参数
         /// </summary>
@@ -58,12 +62,63 @@ namespace Bralezo.DBHelper.SimpleDBH
         public override void Close()
         {
 
-            if (conn != null)
+            if (conn != null && !inTransAction)
             {
                 if (conn.State == ConnectionState.Open)
                 {
                     conn.Close();
                 }
+            }
+        }
+
+        /// <summary>
+        /// 启动一个事务
+        /// </summary>
+        public override void BeginTransaction()
+        {
+            try
+            {
+                this.sqlTrans = conn.BeginTransaction();
+                this.inTransAction = true;
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        /// <summary>
+        /// 提交一个事务
+        /// </summary>
+        public override void CommitTransaction()
+        {
+            try
+            {
+                if (this.inTransAction)
+                {
+                    this.sqlTrans.Commit();
+                    this.inTransAction = false;
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        /// <summary>
+        /// 回滚一个事务
+        /// </summary>
+        public override void RollbackTransaction()
+        {
+            try
+            {
+                if (this.inTransAction)
+                {
+                    this.sqlTrans.Rollback();
+                    this.inTransAction = false;
+                }
+            }
+            catch (Exception ex)
+            {
             }
         }
         #endregion
@@ -748,6 +803,74 @@ namespace Bralezo.DBHelper.SimpleDBH
             System.Data.DataTable dt = GetDataTable(sql, cols, vals);
             return dt != null && dt.Rows.Count > 0 ? dt.Rows[0] : null;
 
+        }
+        #endregion
+
+        #region BulkInsert
+        /// <summary>
+        /// 批量插入数据（不支持事务）, ORACLE 没有多行 VALUES, 每行执行一条 INSERT
+        /// </summary>
+        /// <param name="tableName">目标表</param>
+        /// <param name="data">数据，数据表的列和目标表的列要一致，列名为字段名(可带 "|类型")</param>
+        public override void BulkInsert(string tableName, DataTable data)
+        {
+            int cols = data.Columns.Count;
+
+            StringBuilder format = new StringBuilder();
+            format.AppendFormat("INSERT INTO {0} (", tableName);
+            List<string> columnList = new List<string>();
+            foreach (DataColumn column in data.Columns)
+            {
+                if (columnList.Count > 0) format.Append(",");
+                columnList.Add(column.ColumnName);
+                format.Append(column.ColumnName.Split('|')[0]);
+            }
+            format.Append(") VALUES (");
+            for (int i = 0; i < cols; i++)
+            {
+                format.AppendFormat("@v_{0}", columnList[i].Split('|')[0]);
+                if (i < cols - 1) { format.Append(","); }
+            }
+            format.Append(")");
+
+            try
+            {
+                Open();
+                for (int j = 0; j < data.Rows.Count; j++)
+                {
+                    using (OracleCommand cmd = new OracleCommand(format.ToString(), conn))
+                    {
+                        for (int i = 0; i < cols; i++)
+                        {
+                            string colName = columnList[i].Split('|')[0];
+                            string colType = columnList[i].Split('|').Length <= 1 ? "STR" : columnList[i].Split('|')[1];
+                            cmd.Parameters.Add("@v_" + colName, GetColumnDbType(colType.ToUpper()));
+                            cmd.Parameters["@v_" + colName].Value = data.Rows[j][i];
+                        }
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+            }
+            finally
+            {
+                Close();
+            }
+        }
+
+        private static OracleDbType GetColumnDbType(string type)
+        {
+            switch (type)
+            {
+                case "DATETIME": return OracleDbType.Date;
+                case "DATE": return OracleDbType.Date;
+                case "BIGINT": return OracleDbType.Int64;
+                case "TEXT": return OracleDbType.Clob;
+                case "MONEY": return OracleDbType.Decimal;
+                case "INT": return OracleDbType.Int32;
+                case "DECIMAL": return OracleDbType.Decimal;
+                case "IMAGE": return OracleDbType.Blob;
+                default: return OracleDbType.NVarchar2;
+            }
         }
         #endregion
     }

@@ -131,13 +131,13 @@ namespace Bralezo.DBHelper.SimpleDBH
                     switch (type)
                     {
                         case "DATETIME":
-                            sql += "N'" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql += "'" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "BIGINT":
                             sql += NumberLiteral(vals[i]) + ",";
                             break;
                         case "TEXT":
-                            sql += "N'" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql += "'" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "MONEY":
                             sql += NumberLiteral(vals[i]) + ",";
@@ -149,7 +149,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                             sql += NumberLiteral(vals[i]) + ",";
                             break;
                         default:
-                            sql += "N'" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql += "'" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                     }
                 }
@@ -190,13 +190,13 @@ namespace Bralezo.DBHelper.SimpleDBH
                     switch (type)
                     {
                         case "DATETIME":
-                            sql += col + "=N'" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql += col + "='" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "BIGINT":
                             sql += col + "=" + NumberLiteral(vals[i]) + ",";
                             break;
                         case "TEXT":
-                            sql += col + "=N'" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql += col + "='" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "MONEY":
                             sql += col + "=" + NumberLiteral(vals[i]) + ",";
@@ -208,7 +208,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                             sql += col + "=" + NumberLiteral(vals[i]) + ",";
                             break;
                         default:
-                            sql += col + "=N'" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql += col + "='" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                     }
                 }

@@ -890,5 +890,25 @@ namespace Bralezo.DBHelper.SimpleDBH
         #endregion override GetDataRow
         #endregion 获取连续数据行 GetDataRow（和前面的GetDataTable相对应）
 
+        #region BulkInsert
+        /// <summary>
+        /// 高速批量插入数据（不支持事务）
+        /// </summary>
+        /// <param name="tableName">目标表</param>
+        /// <param name="data">数据，数据表的列和目标表的列要一致，列名为字段名(可带 "|类型")</param>
+        public override void BulkInsert(string tableName, DataTable data)
+        {
+            using (SqlBulkCopy bulkCopy = new SqlBulkCopy(this.CONN_STR))
+            {
+                bulkCopy.DestinationTableName = tableName;
+                foreach (DataColumn column in data.Columns)
+                {
+                    bulkCopy.ColumnMappings.Add(column.ColumnName, column.ColumnName.Split('|')[0]);
+                }
+                bulkCopy.WriteToServer(data);
+            }
+        }
+        #endregion BulkInsert
+
     }
 }
