@@ -45,12 +45,13 @@ SQL
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = '$DB'\"" | grep -q 1 \
     || su postgres -c "createdb -O $DB_USER $DB"
 
-dotnet build Bralezo.sln -v q -nologo
+dotnet build Bralezo.sln -v q -nologo "-clp:ErrorsOnly;NoSummary"
 
 # MongoDB stand-in (for GridFS)
 mono stubs/MongoServer/bin/Debug/net48/MongoServer.exe $MONGO_PORT &
 MONGO_PID=$!
 trap 'kill $MONGO_PID 2>/dev/null || true' EXIT
+for _ in $(seq 40); do (exec 3<>/dev/tcp/127.0.0.1/$MONGO_PORT) 2>/dev/null && break; sleep 0.5; done
 
 export BRALEZO_MYSQL="Server=127.0.0.1;Port=3306;Database=$DB;Uid=$DB_USER;Pwd=$DB_PASSWORD;SslMode=None;CharSet=utf8mb4"
 export BRALEZO_ORACLE="Data Source=127.0.0.1:5432/$DB;User Id=$DB_USER;Password=$DB_PASSWORD"
