@@ -67,6 +67,7 @@ namespace Bralezo.Tests
         {
             Assert.Equal("www.example.com", Url.GetHostName("http://www.Example.com/path/page.html"));
             Assert.Equal("host:21", Url.GetHostName("ftp://host:21/dir"));
+            Assert.Equal("secure.example.com", Url.GetHostName("https://secure.example.com/login"));
         }
     }
 

@@ -56,7 +56,7 @@ namespace Bralezo.UpdateHelper.WinForm.String
         /// <returns></returns>
         public static string GetHostName(string httpOrFtpUrl)
         {
-            string sHostUrl = httpOrFtpUrl.ToLower().Replace("http://", "").Replace("ftp://", "");
+            string sHostUrl = httpOrFtpUrl.ToLower().Replace("http://", "").Replace("https://", "").Replace("ftp://", "");
             // Without any '/' the whole remaining string is returned, and a port stays attached,
             // as in "host:8080".
             return sHostUrl.Split('/')[0];
