@@ -48,6 +48,7 @@ namespace Bralezo.Tests
 
             DataTable table = db.GetDataTable("SELECT id, title FROM t_news ORDER BY id");
             Assert.Equal(new object[] { "two", "更新" }, table.Rows.Cast<DataRow>().Select(r => r["title"]).ToArray());
+            Assert.Equal(2, db.Update("t_news", new[] { "title" }, new object[] { "all" }, ""));
         }
 
         [Fact]
@@ -78,7 +79,6 @@ namespace Bralezo.Tests
         [Fact]
         public void TransactionCommitsOrRollsBack()
         {
-            db.Open();
             db.BeginTransaction();
             db.Insert("t_news", new[] { "id|INT", "title" }, new object[] { 1, "gone" });
             db.RollbackTransaction();
@@ -92,6 +92,24 @@ namespace Bralezo.Tests
             db.CommitTransaction();
             db.Close();
             Assert.Equal(2, db.GetRecordCount("SELECT COUNT(*) FROM t_news"));
+        }
+
+        [Fact]
+        public void LostConnectionFailsCommitAndRollback()
+        {
+            using (MySQL lost = new MySQL(ConnectionString + ";Pooling=false"))
+            {
+                lost.BeginTransaction();
+                lost.Insert("t_news", new[] { "id|INT", "title" }, new object[] { 1, "lost" });
+                using (MySqlConnection other = new MySqlConnection(ConnectionString))
+                {
+                    other.Open();
+                    new MySqlCommand("KILL " + lost.conn.ServerThread, other).ExecuteNonQuery();
+                }
+                Assert.ThrowsAny<Exception>(() => lost.CommitTransaction());
+                Assert.ThrowsAny<Exception>(() => lost.RollbackTransaction());
+            }
+            Assert.Null(db.GetDataRow("SELECT id FROM t_news"));
         }
 
         [Fact]
@@ -162,11 +180,12 @@ namespace Bralezo.Tests
         public void SaveCsvWritesTheRows()
         {
             InsertThreeRows();
+            db.Command("UPDATE t_news SET title='c, \"d\"' WHERE id=3");
             string file = Path.GetTempFileName();
             try
             {
                 Assert.True(db.SaveCSV(db.GetDataTable("SELECT id, title FROM t_news ORDER BY id"), file));
-                Assert.Equal(new[] { "1,a", "2,b", "3,c" }, File.ReadAllLines(file));
+                Assert.Equal(new[] { "1,a", "2,b", "3,\"c, \"\"d\"\"\"" }, File.ReadAllLines(file));
             }
             finally
             {

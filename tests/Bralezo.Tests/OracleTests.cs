@@ -49,6 +49,8 @@ namespace Bralezo.Tests
             Assert.Equal("新闻", table.Rows[0]["title"]);
             Assert.Equal(new DateTime(2024, 1, 2), table.Rows[0]["created"]);
             Assert.Equal(new DateTime(2024, 3, 4), table.Rows[1]["created"]);
+            Assert.Equal(1, db.Insert("t_news", new[] { "id|INT", "title" }, new object[] { 3, "a,)" }, false));
+            Assert.Equal("a,)", db.GetDataRow("SELECT title FROM t_news WHERE id=3")[0]);
         }
 
         [Fact]
@@ -58,6 +60,8 @@ namespace Bralezo.Tests
             Assert.Equal(1, db.Update("t_news", new[] { "title" }, new object[] { "更新" }, "id=1"));
             Assert.Equal(2, db.Update("t_news", new[] { "title" }, new object[] { "x" }, "id>1", false));
             Assert.Equal(new object[] { "更新", "x", "x" }, db.GetDataTable("SELECT title FROM t_news ORDER BY id").Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
+            Assert.Equal(3, db.Update("t_news", new[] { "title" }, new object[] { "b, where c" }, "", false));
+            Assert.Equal(3, db.GetRecordCount("SELECT COUNT(*) FROM t_news WHERE title='b, where c'"));
         }
 
         [Fact]
@@ -88,7 +92,6 @@ namespace Bralezo.Tests
         [Fact]
         public void TransactionCommitsOrRollsBackBothInserts()
         {
-            db.Open();
             db.BeginTransaction();
             db.Insert("t_news", new[] { "id|INT", "title" }, new object[] { 1, "gone" });
             db.Insert("t_news", new[] { "id|INT", "title" }, new object[] { 2, "gone" }, false);

@@ -74,6 +74,10 @@ namespace Bralezo.Tests
 
             DataTable table = db.GetDataTable("SELECT id, title FROM t_news ORDER BY id");
             Assert.Equal(new object[] { "two", "更新" }, table.Rows.Cast<DataRow>().Select(r => r["title"]).ToArray());
+            Assert.Equal(1, db.Insert("t_news", new[] { "id|INT", "title" }, new object[] { null, "a,)" }, false));
+            Assert.Equal("a,)", db.GetDataRow("SELECT title FROM t_news WHERE id IS NULL")[0]);
+            Assert.Equal(3, db.Update("t_news", new[] { "title" }, new object[] { "b, where c" }, "", false));
+            Assert.Equal(3, db.GetRecordCount("SELECT COUNT(*) FROM t_news WHERE title='b, where c'"));
         }
 
         [Fact]
@@ -106,7 +110,6 @@ namespace Bralezo.Tests
         [Fact]
         public void TransactionCommitsOrRollsBack()
         {
-            db.Open();
             db.BeginTransaction();
             db.Insert("t_news", new[] { "id|INT", "title" }, new object[] { 1, "gone" });
             db.RollbackTransaction();
@@ -120,6 +123,23 @@ namespace Bralezo.Tests
             db.CommitTransaction();
             db.Close();
             Assert.Equal(2, db.GetRecordCount("SELECT COUNT(*) FROM t_news"));
+        }
+
+        [Fact]
+        public void CommitOnALockedFileThrowsAndCanBeRetried()
+        {
+            using (SQLite writer = new SQLite("Data Source=" + file + ";Default Timeout=1"))
+            using (SQLiteConnection reader = new SQLiteConnection("Data Source=" + file))
+            {
+                reader.Open();
+                new SQLiteCommand("BEGIN; SELECT COUNT(*) FROM t_news;", reader).ExecuteNonQuery();
+                writer.BeginTransaction();
+                writer.Insert("t_news", new[] { "id|INT", "title" }, new object[] { 1, "late" });
+                Assert.ThrowsAny<Exception>(() => writer.CommitTransaction());
+                new SQLiteCommand("COMMIT", reader).ExecuteNonQuery();
+                writer.CommitTransaction();
+            }
+            Assert.Equal(1, db.GetRecordCount("SELECT COUNT(*) FROM t_news"));
         }
 
         [Fact]

@@ -81,11 +81,13 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             try
             {
+                this.Open();
                 sqlTrans = conn.BeginTransaction();
                 inTransAction = true;
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -107,6 +109,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception)
             {
+                throw;
             }
         }
         #endregion
@@ -127,6 +130,8 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception)
             {
+                inTransAction = false;
+                throw;
             }
         }
         #endregion
@@ -164,7 +169,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             {
                 sql += col.Split('|')[0] + ",";
             }
-            sql += ") values (";
+            sql = sql.TrimEnd(',') + ") values (";
             for (int i = 0; i < cols.Length; i++)
             {
                 if (isP)
@@ -206,8 +211,8 @@ namespace Bralezo.DBHelper.SimpleDBH
                     }
                 }
             }
+            sql = sql.TrimEnd(',');
             sql += ")";
-            sql = sql.Replace(",)", ")");
             if (!isP)
             {
                 //判断是否使用事务，开启数据库
@@ -298,8 +303,8 @@ namespace Bralezo.DBHelper.SimpleDBH
                     }
                 }
             }
-            sql += " where " + whereStr;
-            sql = sql.Replace(", where", " where");
+            sql = sql.TrimEnd(',');
+            if (!string.IsNullOrEmpty(whereStr)) sql += " where " + whereStr;
             if (!isP)
             {
                 if (!inTransAction)

@@ -345,7 +345,9 @@ namespace Bralezo.DBHelper.SimpleDBH
                     data = "";
                     for (int j = 0; j < dt.Columns.Count; j++)
                     {
-                        data += dt.Rows[i][j].ToString();
+                        string cell = dt.Rows[i][j].ToString();
+                        if (cell.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) > -1) cell = "\"" + cell.Replace("\"", "\"\"") + "\"";
+                        data += cell;
                         if (j < dt.Columns.Count - 1)
                         {
                             data += ",";

@@ -69,11 +69,13 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             try
             {
+                this.Open();
                 this.sqlTrans = conn.BeginTransaction();
                 this.inTransAction = true;
             }
             catch (Exception ex)
             {
+                throw;
             }
 
         }
@@ -94,6 +96,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception ex)
             {
+                throw;
             }
 
         }
@@ -114,6 +117,8 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception ex)
             {
+                this.inTransAction = false;
+                throw;
             }
         }
 
@@ -229,8 +234,8 @@ namespace Bralezo.DBHelper.SimpleDBH
                     sql += colTypes[0] + "=" + para + ",";
                 }
             }
-            sql += " where " + whereStr;
-            sql = sql.Replace(", where", " where");
+            sql = sql.TrimEnd(',');
+            if (!string.IsNullOrEmpty(whereStr)) sql += " where " + whereStr;
             if (!isP)
             {
                 if (!this.inTransAction) this.Open();

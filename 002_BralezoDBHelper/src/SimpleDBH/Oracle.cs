@@ -78,11 +78,13 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             try
             {
+                this.Open();
                 this.sqlTrans = conn.BeginTransaction();
                 this.inTransAction = true;
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -101,6 +103,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -119,6 +122,8 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception ex)
             {
+                this.inTransAction = false;
+                throw;
             }
         }
         #endregion
@@ -155,7 +160,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 sql += col.Split('|')[0] + ",";
 
 
-            sql += ") values (";
+            sql = sql.TrimEnd(',') + ") values (";
 
             for (int j = 0; j < cols.Length; j++)
             {
@@ -200,10 +205,9 @@ namespace Bralezo.DBHelper.SimpleDBH
                     }
                 }
             }
-            sql += ")";
-
             //去除无效的符号
-            sql = sql.Replace(",)", ")");
+            sql = sql.TrimEnd(',');
+            sql += ")";
             LastNonSql = sql;
 
             if (!isP)
@@ -299,9 +303,9 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
 
 
-            sql = sql + " where " + whereStr;
-            //替换无效的关键字
-            sql = sql.Replace(", where", " where");
+            //去除无效的符号
+            sql = sql.TrimEnd(',');
+            if (!string.IsNullOrEmpty(whereStr)) sql = sql + " where " + whereStr;
 
             if (!isP)
             {

@@ -62,12 +62,14 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             try
             {
+                this.Open();
                 sqlTrans = conn.BeginTransaction();
                 this.inTransAction = true;
 
             }
             catch (Exception)
             {
+                throw;
             }
         }
         /// <summary>
@@ -86,6 +88,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception)
             {
+                throw;
             }
         }
         /// <summary>
@@ -103,6 +106,8 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception)
             {
+                inTransAction = false;
+                throw;
             }
         }
         #endregion
@@ -118,7 +123,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             {
                 sql += s.Split('|')[0] + ",";
             }
-            sql += ") values (";
+            sql = sql.TrimEnd(',') + ") values (";
             for (int i = 0; i < cols.Length; i++)
             {
                 if (isP)
@@ -154,8 +159,8 @@ namespace Bralezo.DBHelper.SimpleDBH
                     }
                 }
             }
+            sql = sql.TrimEnd(',');
             sql += ")";
-            sql = sql.Replace(",)", ")");
             if (!isP)
             {
                 if (!inTransAction) this.Open();
@@ -213,8 +218,8 @@ namespace Bralezo.DBHelper.SimpleDBH
                     }
                 }
             }
-            sql += " where " + whereStr;
-            sql = sql.Replace(", where", " where");
+            sql = sql.TrimEnd(',');
+            if (!string.IsNullOrEmpty(whereStr)) sql += " where " + whereStr;
             if (!isP)
             {
                 if (!inTransAction) this.Open();
@@ -235,7 +240,8 @@ namespace Bralezo.DBHelper.SimpleDBH
         private static string NumberLiteral(object val)
         {
             string s = Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture);
-            if (string.IsNullOrEmpty(s) || Regex.IsMatch(s, @"^[+-]?\d+(\.\d+)?$")) return s;
+            if (string.IsNullOrEmpty(s)) return "NULL";
+            if (Regex.IsMatch(s, @"^[+-]?\d+(\.\d+)?$")) return s;
             return "'" + s.Replace("'", "''") + "'";
         }
         #endregion

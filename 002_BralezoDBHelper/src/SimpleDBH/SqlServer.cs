@@ -16,6 +16,7 @@ namespace Bralezo.DBHelper.SimpleDBH
 
         private static string NumericLiteral(object val)
         {
+            if (val == null || val is DBNull) return "NULL";
             return Convert.ToDecimal(val, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }
 
@@ -98,11 +99,13 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             try
             {
+                this.Open();
                 sqlTrans = conn.BeginTransaction();
                 this.inTransAction = true;
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -121,6 +124,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -139,6 +143,8 @@ namespace Bralezo.DBHelper.SimpleDBH
             }
             catch (Exception ex)
             {
+                this.inTransAction = false;
+                throw;
             }
         }
         #endregion
@@ -182,7 +188,7 @@ namespace Bralezo.DBHelper.SimpleDBH
 
             foreach(string col in cols)
                 s += col.Split('|')[0] + ",";
-            s += ") values (";
+            s = s.TrimEnd(',') + ") values (";
             for(int i=0; i < cols.Length; i++)
             {
                 if(isP)
@@ -219,8 +225,8 @@ namespace Bralezo.DBHelper.SimpleDBH
                     }
                 }
             }
+            s = s.TrimEnd(',');
             s += ")";
-            s = s.Replace(",)",")");
             
             if (!isP)
             {
@@ -310,8 +316,8 @@ namespace Bralezo.DBHelper.SimpleDBH
                     }
                 }
             }
-            s = s + " where " + whereStr;
-            s = s.Replace(", where"," where");
+            s = s.TrimEnd(',');
+            if (!string.IsNullOrEmpty(whereStr)) s = s + " where " + whereStr;
 
             if (!isP)
             {
@@ -472,11 +478,17 @@ namespace Bralezo.DBHelper.SimpleDBH
                                 case "MONEY":
                                     dbCommand.Parameters.Add("@" + cln.Split('|')[0], SqlDbType.Money);
                                     break;
+                                case "INT":
+                                    dbCommand.Parameters.Add("@" + cln.Split('|')[0], SqlDbType.Int);
+                                    break;
+                                case "DECIMAL":
+                                    dbCommand.Parameters.Add("@" + cln.Split('|')[0], SqlDbType.Decimal);
+                                    break;
                                 case "IMAGE":
                                     dbCommand.Parameters.Add("@" + cln.Split('|')[0], SqlDbType.Image);
                                     break;
                                 default:
-                                    dbCommand.Parameters.Add("@" + cln.Split('|')[0], SqlDbType.NVarChar);
+                                    dbCommand.Parameters.Add("@" + cln.Split('|')[0], SqlDbType.NVarChar, -1);
                                     break;
                             }
                         }
@@ -814,6 +826,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             #region 获取记录总数
 
+            if (string.IsNullOrEmpty(sqlWhere)) sqlWhere = "1=1";
             StringBuilder sbTemp = new StringBuilder();
             sbTemp.Append(string.Format("select count({0}) from {1} where {2}", keyField, tableOrViewName, sqlWhere,
                                         sqlOrder));
@@ -843,7 +856,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             sb.Append(string.Format("select top {0} {1} from {2} where {3} and {4} {5} ", pageSize.ToString(),
                                     selectFields, tableOrViewName, sqlWhere, keyField, symbol));
             sb.Append("(");
-            sb.Append(string.Format(" select ISNULL({0}({1}),{2}) from ", symbol2, keyField, int.MaxValue));
+            sb.Append(string.Format(" select ISNULL({0}({1}),{2}) from ", symbol2, keyField, symbol == ">" ? int.MinValue : int.MaxValue));
             sb.Append("(");
             sb.Append(string.Format(" select TOP {0} {1} from {2} where {3} order by {4}", (currentPage - 1) * pageSize,
                                     keyField, tableOrViewName, sqlWhere, sqlOrder));
