@@ -221,9 +221,17 @@ namespace Bralezo.DBHelper.SimpleDBH
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
                 if (inTransAction)
                     cmd.Transaction = sqlTrans;
-                int cou = cmd.ExecuteNonQuery();
-                if (!inTransAction)//如果不使用事务，则关闭数据库
-                    Close();
+                int cou;
+                try
+                {
+                    cou = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    if (!inTransAction)//如果不使用事务，则关闭数据库
+                        Close();
+                }
                 return cou;
             }
             else
@@ -312,9 +320,17 @@ namespace Bralezo.DBHelper.SimpleDBH
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
                 if (inTransAction)
                     cmd.Transaction = sqlTrans;
-                int cou = cmd.ExecuteNonQuery();
-                if (!inTransAction)
-                    Close();
+                int cou;
+                try
+                {
+                    cou = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    if (!inTransAction)
+                        Close();
+                }
                 return cou;
             }
             else
@@ -426,7 +442,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     string cl = cls[i];
                     if (cl.IndexOf("|") == -1)
                     {
-                        cmd.Parameters.Add("@" + cl, SqlDbType.VarChar);
+                        cmd.Parameters.Add("@" + cl, OleDbType.VarChar);
                         cmd.Parameters["@" + cl].Value = vas[i];
                     }
                     else

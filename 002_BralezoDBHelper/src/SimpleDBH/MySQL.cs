@@ -178,8 +178,16 @@ namespace Bralezo.DBHelper.SimpleDBH
                 foreach (MySqlParameter p in parameters) cmd.Parameters.Add(p);
                 if (this.inTransAction) cmd.Transaction = this.sqlTrans;
 
-                int num = cmd.ExecuteNonQuery();
-                if (!this.inTransAction) this.Close();
+                int num;
+                try
+                {
+                    num = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    if (!this.inTransAction) this.Close();
+                }
                 return num;
             }
             else
@@ -243,8 +251,16 @@ namespace Bralezo.DBHelper.SimpleDBH
                 foreach (MySqlParameter p in parameters) cmd.Parameters.Add(p);
                 if (this.inTransAction) cmd.Transaction = this.sqlTrans;
 
-                int num = cmd.ExecuteNonQuery();
-                if (!this.inTransAction) this.Close();
+                int num;
+                try
+                {
+                    num = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    if (!this.inTransAction) this.Close();
+                }
                 return num;
             }
             else
@@ -815,7 +831,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     {
                         cmd.Parameters.Add(p);
                     }
-                    conn.Open();
+                    this.Open();
                     cmd.ExecuteNonQuery();
 
                 }
@@ -825,7 +841,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 }
                 finally
                 {
-                    this.Close();
+                    if (!this.inTransAction) this.Close();
                 }
             }
         }

@@ -217,8 +217,16 @@ namespace Bralezo.DBHelper.SimpleDBH
                 //拼装完成 创建Command对象
                 OracleCommand cmd = new OracleCommand(sql, conn);
                 //执行Sql语句 并返回影响行数
-                int result = cmd.ExecuteNonQuery();
-                Close();
+                int result;
+                try
+                {
+                    result = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    Close();
+                }
                 //返回结果
                 return result;
 
@@ -314,8 +322,16 @@ namespace Bralezo.DBHelper.SimpleDBH
                 //创建对象
                 OracleCommand cmd = new OracleCommand(sql, conn);
                 //执行sql语句 并返回影响行数
-                int result = cmd.ExecuteNonQuery();
-                Close();
+                int result;
+                try
+                {
+                    result = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    Close();
+                }
                 //返回结果
                 return result;
 

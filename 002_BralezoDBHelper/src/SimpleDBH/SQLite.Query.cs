@@ -332,7 +332,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 }
                 finally
                 {
-                    this.Close();
+                    if (!this.inTransAction) this.Close();
                 }
             }
         }

@@ -166,8 +166,16 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (!inTransAction) this.Open();
                 SQLiteCommand comm = new SQLiteCommand(sql, conn);
                 if (inTransAction) comm.Transaction = this.sqlTrans;
-                int i = comm.ExecuteNonQuery();
-                if (!inTransAction) this.Close();
+                int i;
+                try
+                {
+                    i = comm.ExecuteNonQuery();
+                }
+                finally
+                {
+                    comm.Dispose();
+                    if (!inTransAction) this.Close();
+                }
                 return i;
             }
             else
@@ -225,8 +233,16 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (!inTransAction) this.Open();
                 SQLiteCommand comm = new SQLiteCommand(sql, conn);
                 if (inTransAction) comm.Transaction = this.sqlTrans;
-                int i = comm.ExecuteNonQuery();
-                if (!inTransAction) this.Close();
+                int i;
+                try
+                {
+                    i = comm.ExecuteNonQuery();
+                }
+                finally
+                {
+                    comm.Dispose();
+                    if (!inTransAction) this.Close();
+                }
                 return i;
             }
             else

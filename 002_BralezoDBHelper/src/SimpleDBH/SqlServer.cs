@@ -201,7 +201,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     switch(ty)
                     {
                         case "DATETIME":
-                            s += "N'"+vals[i].ToString().Replace("'","''")+"',";
+                            s += "N'"+(vals[i] is DateTime ? ((DateTime)vals[i]).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) : vals[i].ToString()).Replace("'","''")+"',";
                             break;
                         case "BIGINT":
                             s += NumericLiteral(vals[i])+",";
@@ -233,8 +233,16 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (!this.inTransAction) this.Open();
                 SqlCommand cmd = new SqlCommand(s, this.conn);
                 if (this.inTransAction) cmd.Transaction = this.sqlTrans;
-                int val = cmd.ExecuteNonQuery();
-                if (!this.inTransAction) this.Close();
+                int val;
+                try
+                {
+                    val = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    if (!this.inTransAction) this.Close();
+                }
 
                 return val;
             }
@@ -293,7 +301,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     switch(ty)
                     {
                         case "DATETIME":
-                            s += cc[0] + "=N'"+vals[i].ToString().Replace("'","''")+"',";
+                            s += cc[0] + "=N'"+(vals[i] is DateTime ? ((DateTime)vals[i]).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) : vals[i].ToString()).Replace("'","''")+"',";
                             break;
                         case "BIGINT":
                             s += cc[0] + "=" + NumericLiteral(vals[i]) + ",";
@@ -324,8 +332,16 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (!this.inTransAction) this.Open();
                 SqlCommand cmd = new SqlCommand(s, this.conn);
                 if (this.inTransAction) cmd.Transaction = this.sqlTrans;
-                int val = cmd.ExecuteNonQuery();
-                if (!this.inTransAction) this.Close();
+                int val;
+                try
+                {
+                    val = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    if (!this.inTransAction) this.Close();
+                }
 
                 return val;
             }
@@ -629,7 +645,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 }
                 for (int i = 0; i < cls.Length; i++)
                 {
-                    dbCommand.Parameters.Add("@" + cls[i].ToString(), vas[i]);
+                    dbCommand.Parameters.Add("@" + cls[i].Split('|')[0], vas[i]);
                 }
 
                 try
