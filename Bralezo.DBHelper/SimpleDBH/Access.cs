@@ -428,13 +428,13 @@ namespace Bralezo.DBHelper.SimpleDBH
             {
                 cmd.Connection = conn;
                 cmd.CommandText = sql;
-                bool isPro = false;
+                bool isProc = false;
                 if (!(sql.Trim().ToLower().StartsWith("update")
                     || sql.Trim().ToLower().StartsWith("insert")
                     || sql.Trim().ToLower().StartsWith("delete")))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
-                    isPro = true;
+                    isProc = true;
                 }
 
                 for (int i = 0; i < cls.Length; i++)
@@ -535,7 +535,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     if (!inTransAction)
                         Close();
                 }
-                if (isPro && returnCls != null && returnCls.Length > 0)
+                if (isProc && returnCls != null && returnCls.Length > 0)
                 {
                     object[] vs = new object[returnCls.Length];
                     for (int i = 0; i < vs.Length; i++)

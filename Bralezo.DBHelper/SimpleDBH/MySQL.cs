@@ -328,7 +328,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             #region 检测执行SQL的代码
             int id = 0;
-            bool IsP = false;
+            bool isProc = false;
 
             if (!(cls.Length == vas.Length)) throw new Exception("字段与字段值长度不相等");
             using (MySqlCommand cmd = new MySqlCommand())
@@ -342,7 +342,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     !sql.Trim().ToLower().StartsWith("delete")
                     )
                 {
-                    cmd.CommandType = CommandType.StoredProcedure; IsP = true;
+                    cmd.CommandType = CommandType.StoredProcedure; isProc = true;
                     cmd.CommandText = sql;
                 }
 
@@ -454,7 +454,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 {
                     if (!this.inTransAction) this.Close();
                 }
-                if (IsP && returnCls != null && returnCls.Length > 0)
+                if (isProc && returnCls != null && returnCls.Length > 0)
                 {
                     object[] rs = new object[returnCls.Length];
                     for (int i = 0; i < rs.Length; i++)

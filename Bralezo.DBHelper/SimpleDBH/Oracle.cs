@@ -409,7 +409,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             //SQL结果为0
             int value = 0;
 
-            bool proc = false;
+            bool isProc = false;
             //参数长度不一致 不继续执行
             if (cls.Length != vas.Length) throw new Exception("字段与字段值长度不相等");
             //实例化command
@@ -421,7 +421,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if ((!sql.Trim().ToLower().StartsWith("update")) && (!sql.Trim().ToLower().StartsWith("insert")) && (!sql.Trim().ToLower().StartsWith("delete")))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
-                    proc = true;
+                    isProc = true;
                 }
 
                 //拼接全部参数
@@ -529,7 +529,7 @@ namespace Bralezo.DBHelper.SimpleDBH
 
                     Close();
                 }
-                if (proc && returnCls != null && returnCls.Length > 0)
+                if (isProc && returnCls != null && returnCls.Length > 0)
                 {
                     //实例化结果集
                     object[] o = new object[returnCls.Length];

@@ -410,7 +410,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             int result = 0;
             
-            bool isSql = false;//true 表示存储过程；false 表示SQL exec语句
+            bool isProc = false;//true 表示存储过程；false 表示SQL exec语句
 
             if (cls.Length != vas.Length) throw new Exception("字段与字段值长度不相等");
             using (SqlCommand dbCommand = new SqlCommand())
@@ -420,7 +420,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (!sql.Trim().ToLower().StartsWith("update") && !sql.Trim().ToLower().StartsWith("insert") && !sql.Trim().ToLower().StartsWith("delete"))
                 {
                     dbCommand.CommandType = CommandType.StoredProcedure;
-                    isSql = true;
+                    isProc = true;
                 }
 
                 for (int i = 0; i < cls.Length; i++)
@@ -434,37 +434,37 @@ namespace Bralezo.DBHelper.SimpleDBH
                     }
                     else
                     {
-                        string coln = cln.Split('|')[1];
-                        string coltype = cln.Split('|')[0];
+                        string colType = cln.Split('|')[1];
+                        string colName = cln.Split('|')[0];
                         
-                        switch (coln.ToUpper())
+                        switch (colType.ToUpper())
                         {
                             case "DATETIME":
-                                dbCommand.Parameters.Add("@" + coltype, SqlDbType.DateTime);
+                                dbCommand.Parameters.Add("@" + colName, SqlDbType.DateTime);
                                 break;
                             case "BIGINT":
-                                dbCommand.Parameters.Add("@" + coltype, SqlDbType.BigInt);
+                                dbCommand.Parameters.Add("@" + colName, SqlDbType.BigInt);
                                 break;
                             case "TEXT":
-                                dbCommand.Parameters.Add("@" + coltype, SqlDbType.NText);
+                                dbCommand.Parameters.Add("@" + colName, SqlDbType.NText);
                                 break;
                             case "MONEY":
-                                dbCommand.Parameters.Add("@" + coltype, SqlDbType.Money);
+                                dbCommand.Parameters.Add("@" + colName, SqlDbType.Money);
                                 break;
                             case "INT":
-                                dbCommand.Parameters.Add("@" + coltype, SqlDbType.Int);
+                                dbCommand.Parameters.Add("@" + colName, SqlDbType.Int);
                                 break;
                             case "DECIMAL":
-                                dbCommand.Parameters.Add("@" + coltype, SqlDbType.Decimal);
+                                dbCommand.Parameters.Add("@" + colName, SqlDbType.Decimal);
                                 break;
                             case "IMAGE":
-                                dbCommand.Parameters.Add("@" + coltype, SqlDbType.Image);
+                                dbCommand.Parameters.Add("@" + colName, SqlDbType.Image);
                                 break;
                             default:
-                                dbCommand.Parameters.Add("@" + coltype, SqlDbType.NVarChar);
+                                dbCommand.Parameters.Add("@" + colName, SqlDbType.NVarChar);
                                 break;
                         }
-                        dbCommand.Parameters["@" + coltype].Value = vas[i];
+                        dbCommand.Parameters["@" + colName].Value = vas[i];
                     }
                 }
 
@@ -478,9 +478,9 @@ namespace Bralezo.DBHelper.SimpleDBH
                         }
                         else
                         {
-                            string coln = cln.Split('|')[1];
+                            string colType = cln.Split('|')[1];
 
-                            switch (coln.ToUpper())
+                            switch (colType.ToUpper())
                             {
                                 case "DATETIME":
                                     dbCommand.Parameters.Add("@" + cln.Split('|')[0], SqlDbType.DateTime);
@@ -528,7 +528,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     if (!this.inTransAction) this.Close();
                 }
 
-                if (isSql && returnCls != null && returnCls.Length > 0)
+                if (isProc && returnCls != null && returnCls.Length > 0)
                 {
                     object[] vals = new object[returnCls.Length];
                     for (int i = 0; i < vals.Length; i++)
@@ -572,28 +572,28 @@ namespace Bralezo.DBHelper.SimpleDBH
                 {
                     SqlParameter param = new SqlParameter();
                     param.SqlDbType = SqlDbType.VarChar;
-                    string fieldname1=string.Empty;
-                    string fieldname2 = string.Empty;
+                    string fieldName=string.Empty;
+                    string fieldType = string.Empty;
                     string[] column = cls[i].ToString().Split('|');
 
                     if (column.Length > 1)
                     {
-                        fieldname1 = column[0];
-                        fieldname2 = column[1];
+                        fieldName = column[0];
+                        fieldType = column[1];
                     }
                     else
                     {
-                        fieldname1 = column[0];
+                        fieldName = column[0];
                     }
                     
-                    switch (fieldname2.ToUpper())
+                    switch (fieldType.ToUpper())
                     { 
                         case "INT":
                             param.SqlDbType = SqlDbType.Int;
                             break;
                     
                     }
-                    param.ParameterName = fieldname1;
+                    param.ParameterName = fieldName;
                     param.Value = vas[i];
                     dbCommand.Parameters.Add(param);
                     
@@ -859,20 +859,20 @@ namespace Bralezo.DBHelper.SimpleDBH
 
             StringBuilder sb = new StringBuilder();
             string symbol = ">";//要获取的数据以keyField为依据
-            string symbol2 = "MAX";
+            string aggregate = "MAX";
             //如果是要获取较大的数据时，取正向采集的信息，如果是要获取较小数据的时候，则采用反向采集信息
             //同时改变排序的方式与MIN(keyField)
             if (sqlOrder != null && sqlOrder.ToUpper().IndexOf(keyField.ToUpper() + " DESC") > -1)
             {
                 symbol = "<";
-                symbol2 = "MIN";
+                aggregate = "MIN";
             }
 
             #region 进行SQL语句分隔操作
             sb.Append(string.Format("select top {0} {1} from {2} where {3} and {4} {5} ", pageSize.ToString(),
                                     selectFields, tableOrViewName, sqlWhere, keyField, symbol));
             sb.Append("(");
-            sb.Append(string.Format(" select ISNULL({0}({1}),{2}) from ", symbol2, keyField, symbol == ">" ? int.MinValue : int.MaxValue));
+            sb.Append(string.Format(" select ISNULL({0}({1}),{2}) from ", aggregate, keyField, symbol == ">" ? int.MinValue : int.MaxValue));
             sb.Append("(");
             sb.Append(string.Format(" select TOP {0} {1} from {2} where {3} order by {4}", (currentPage - 1) * pageSize,
                                     keyField, tableOrViewName, sqlWhere, sqlOrder));
