@@ -180,12 +180,12 @@ namespace Bralezo.DBHelper.SimpleDBH
                 else
                 {
                     //将值格式化成字符串拼成SQL语句，为了提高效率，尽量使用Prepare
-                    string[] sp = cols[i].Split('|');
-                    string t = "STR";
-                    if (sp.Length > 1)
-                        t = sp[1];
+                    string[] colTypes = cols[i].Split('|');
+                    string type = "STR";
+                    if (colTypes.Length > 1)
+                        type = colTypes[1];
 
-                    switch (t)
+                    switch (type)
                     {
                         case "DATETIME":
                             sql += "N'" + vals[i].ToString().Replace("'", "''") + "',"; ;
@@ -221,10 +221,10 @@ namespace Bralezo.DBHelper.SimpleDBH
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
                 if (inTransAction)
                     cmd.Transaction = sqlTrans;
-                int cou;
+                int result;
                 try
                 {
-                    cou = cmd.ExecuteNonQuery();
+                    result = cmd.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -232,7 +232,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     if (!inTransAction)//如果不使用事务，则关闭数据库
                         Close();
                 }
-                return cou;
+                return result;
             }
             else
             {
@@ -280,33 +280,33 @@ namespace Bralezo.DBHelper.SimpleDBH
                 }
                 else
                 {
-                    string[] sp = cols[i].Split('|');
-                    string t = "STR";
-                    if (sp.Length > 1)
-                        t = sp[1];
+                    string[] colTypes = cols[i].Split('|');
+                    string type = "STR";
+                    if (colTypes.Length > 1)
+                        type = colTypes[1];
 
-                    switch (t)
+                    switch (type)
                     {
                         case "DATETIME":
-                            sql += sp[0] + "=N'" + vals[i].ToString().Replace("'", "''") + "',"; ;
+                            sql += colTypes[0] + "=N'" + vals[i].ToString().Replace("'", "''") + "',"; ;
                             break;
                         case "BIGINT":
-                            sql += sp[0] + "=" + NumericLiteral(vals[i], true) + ",";
+                            sql += colTypes[0] + "=" + NumericLiteral(vals[i], true) + ",";
                             break;
                         case "TEXT":
-                            sql += sp[0] + "=N'" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql += colTypes[0] + "=N'" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "MONEY":
-                            sql += sp[0] + "=" + NumericLiteral(vals[i], false) + ",";
+                            sql += colTypes[0] + "=" + NumericLiteral(vals[i], false) + ",";
                             break;
                         case "INT":
-                            sql += sp[0] + "=" + NumericLiteral(vals[i], true) + ",";
+                            sql += colTypes[0] + "=" + NumericLiteral(vals[i], true) + ",";
                             break;
                         case "DECIMAL":
-                            sql += sp[0] + "=" + NumericLiteral(vals[i], false) + ",";
+                            sql += colTypes[0] + "=" + NumericLiteral(vals[i], false) + ",";
                             break;
                         default:
-                            sql += sp[0] + "=N'" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql += colTypes[0] + "=N'" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                     }
                 }
@@ -320,10 +320,10 @@ namespace Bralezo.DBHelper.SimpleDBH
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
                 if (inTransAction)
                     cmd.Transaction = sqlTrans;
-                int cou;
+                int result;
                 try
                 {
-                    cou = cmd.ExecuteNonQuery();
+                    result = cmd.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -331,7 +331,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     if (!inTransAction)
                         Close();
                 }
-                return cou;
+                return result;
             }
             else
             {
@@ -363,7 +363,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         {
             if (!inTransAction)
                 Open();
-            int t = 0;
+            int result = 0;
             try
             {
                 using (OleDbCommand cmd = new OleDbCommand())
@@ -372,7 +372,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     cmd.CommandText = sql;
                     if (inTransAction)
                         cmd.Transaction = sqlTrans;
-                    t = cmd.ExecuteNonQuery();
+                    result = cmd.ExecuteNonQuery();
                     if (!inTransAction)
                         Close();
                 }
@@ -388,7 +388,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (!inTransAction)
                     Close();
             }
-            return t;
+            return result;
         }
         #endregion
 
@@ -421,7 +421,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override object[] Command(string sql, string[] cls, object[] vas, string[] returnCls)
         {
-            int r = 0;
+            int result = 0;
             if (cls.Length != vas.Length)
                 throw new Exception("字段与字段值长度不相等");
             using (OleDbCommand cmd = new OleDbCommand())
@@ -522,7 +522,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                         cmd.Transaction = sqlTrans;
                     if (!inTransAction)
                         Open();
-                    r = cmd.ExecuteNonQuery();
+                    result = cmd.ExecuteNonQuery();
                     if (!inTransAction)
                         Close();
                 }
@@ -546,7 +546,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 }
                 else
                 {
-                    object[] vs = new object[] { r.ToString() };
+                    object[] vs = new object[] { result.ToString() };
                     return vs;
                 }
             }
@@ -764,8 +764,8 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override DataTable GetDataTable(string sql)
         {
-            DataSet sq = Search(sql);
-            return sq.Tables.Count > 0 ? sq.Tables[0] : null;
+            DataSet ds = Search(sql);
+            return ds.Tables.Count > 0 ? ds.Tables[0] : null;
         }
 
         /// <summary>
@@ -777,8 +777,8 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override DataTable GetDataTable(string sql, int startIndex, int pageSize)
         {
-            DataSet sq = Search(sql, startIndex, pageSize);
-            return sq.Tables.Count > 0 ? sq.Tables[0] : null;
+            DataSet ds = Search(sql, startIndex, pageSize);
+            return ds.Tables.Count > 0 ? ds.Tables[0] : null;
         }
 
         /// <summary>
@@ -790,8 +790,8 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override DataTable GetDataTable(string sql, string[] cols, object[] vals)
         {
-            DataSet sq = Search(sql, cols, vals);
-            return sq.Tables[0];
+            DataSet ds = Search(sql, cols, vals);
+            return ds.Tables[0];
         }
 
         /// <summary>
@@ -805,8 +805,8 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override DataTable GetDataTable(string sql, string[] cols, object[] vals, int startIndex, int pageSize)
         {
-            DataSet sq = Search(sql, cols, vals, startIndex, pageSize);
-            return sq.Tables[0];
+            DataSet ds = Search(sql, cols, vals, startIndex, pageSize);
+            return ds.Tables[0];
         } 
         #endregion
 
@@ -818,10 +818,10 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override DataRow GetDataRow(string sql)
         {
-            DataTable sq = GetDataTable(sql);
-            if (sq != null && sq.Rows.Count > 0)
+            DataTable dt = GetDataTable(sql);
+            if (dt != null && dt.Rows.Count > 0)
             {
-                return sq.Rows[0];
+                return dt.Rows[0];
             }
             else
             {
@@ -839,10 +839,10 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override DataRow GetDataRow(string sql, string[] cols, object[] vals)
         {
-            DataTable sq = GetDataTable(sql, cols, vals);
-            if (sq != null && sq.Rows.Count > 0)
+            DataTable dt = GetDataTable(sql, cols, vals);
+            if (dt != null && dt.Rows.Count > 0)
             {
-                return sq.Rows[0];
+                return dt.Rows[0];
             }
             else
             {

@@ -264,12 +264,12 @@ namespace Bralezo.DBHelper.SimpleDBH
             if (top > rows.Length) top = rows.Length;
             if (random)
             {
-                int[] yu = RandomNumbers(top, 0, rows.Length - 1);
-                if (yu != null)
+                int[] indexes = RandomNumbers(top, 0, rows.Length - 1);
+                if (indexes != null)
                 {
-                    for (int i = 0; i < yu.Length; i++)
+                    for (int i = 0; i < indexes.Length; i++)
                     {
-                        table.ImportRow(rows[yu[i]]);
+                        table.ImportRow(rows[indexes[i]]);
                     }
                 }
             }

@@ -277,7 +277,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         public override int Command(string sql)
         {
             if (!this.inTransAction) this.Open();
-            int id = 0;
+            int result = 0;
 
             try
             {
@@ -286,7 +286,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     cmd.Connection = this.conn;
                     cmd.CommandText = "SET NAMES utf8mb4;" + sql + ";";
                     if (inTransAction) cmd.Transaction = this.sqlTrans;
-                    id = cmd.ExecuteNonQuery();
+                    result = cmd.ExecuteNonQuery();
                     if (!this.inTransAction) this.Close();
 
                 }
@@ -301,7 +301,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (!this.inTransAction) this.Close();
             }
 
-            return id;
+            return result;
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         public override object[] Command(string sql, string[] cls, object[] vas, string[] returnCls)
         {
             #region 检测执行SQL的代码
-            int id = 0;
+            int result = 0;
             bool isProc = false;
 
             if (!(cls.Length == vas.Length)) throw new Exception("字段与字段值长度不相等");
@@ -443,7 +443,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 {
                     if (this.inTransAction) cmd.Transaction = this.sqlTrans;
                     if (!this.inTransAction) this.Open();
-                    id = cmd.ExecuteNonQuery();
+                    result = cmd.ExecuteNonQuery();
                     if (!this.inTransAction) this.Close();
                 }
                 catch (Exception ex)
@@ -465,7 +465,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 }
                 else
                 {
-                    return new object[] { id.ToString() };
+                    return new object[] { result.ToString() };
                 }
             }
             #endregion

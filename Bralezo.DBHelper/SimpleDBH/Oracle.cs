@@ -171,10 +171,10 @@ namespace Bralezo.DBHelper.SimpleDBH
                 else
                 {
                     //拆分参数
-                    string[] ss = cols[j].Split('|');
+                    string[] colTypes = cols[j].Split('|');
                     //默认文本
                     string type = "STR";
-                    if (ss.Length > 1) type = ss[1];
+                    if (colTypes.Length > 1) type = colTypes[1];
 
                     switch (type)
                     {
@@ -274,36 +274,36 @@ namespace Bralezo.DBHelper.SimpleDBH
                 else
                 {
                     //拆分字段
-                    string[] ss = cols[i].Split('|');
+                    string[] colTypes = cols[i].Split('|');
 
                     //默认文字类型
                     string type = "STR";
                     //如果手动指定了类型 则使用指定类型
-                    if (ss.Length > 1) type = ss[1];
+                    if (colTypes.Length > 1) type = colTypes[1];
 
                     //根据类型拼接SQL语句
                     switch (type)
                     {
                         case "DATETIME":
-                            sql = sql + ss[0] + "='" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql = sql + colTypes[0] + "='" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "BIGINT":
-                            sql = sql + ss[0] + "=" + NumericLiteral(vals[i]) + ",";
+                            sql = sql + colTypes[0] + "=" + NumericLiteral(vals[i]) + ",";
                             break;
                         case "TEXT":
-                            sql = sql + ss[0] + "='" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql = sql + colTypes[0] + "='" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "MONEY":
-                            sql = sql + ss[0] + "=" + NumericLiteral(vals[i]) + ",";
+                            sql = sql + colTypes[0] + "=" + NumericLiteral(vals[i]) + ",";
                             break;
                         case "INT":
-                            sql = sql + ss[0] + "=" + NumericLiteral(vals[i]) + ",";
+                            sql = sql + colTypes[0] + "=" + NumericLiteral(vals[i]) + ",";
                             break;
                         case "DECIMAL":
-                            sql = sql + ss[0] + "=" + NumericLiteral(vals[i]) + ",";
+                            sql = sql + colTypes[0] + "=" + NumericLiteral(vals[i]) + ",";
                             break;
                         default:
-                            sql = sql + ss[0] + "='" + vals[i].ToString().Replace("'", "''") + "',";
+                            sql = sql + colTypes[0] + "='" + vals[i].ToString().Replace("'", "''") + "',";
 
                             break;
                     }
@@ -435,10 +435,10 @@ namespace Bralezo.DBHelper.SimpleDBH
                         cmd.Parameters["@" + c].Value = vas[i];
                         continue;
                     }
-                    string clscType = c.Split('|')[1];
+                    string colType = c.Split('|')[1];
                     string name = c.Split('|')[0];
 
-                    switch (clscType.ToUpper())
+                    switch (colType.ToUpper())
                     {
                         case "DATETIME":
                             cmd.Parameters.Add("@" + name, OracleDbType.Date);
@@ -482,9 +482,9 @@ namespace Bralezo.DBHelper.SimpleDBH
                         }
                         else
                         {
-                            string clscType = c.Split('|')[1];
+                            string colType = c.Split('|')[1];
 
-                            switch (clscType.ToUpper())
+                            switch (colType.ToUpper())
                             {
                                 case "DATETIME":
                                     cmd.Parameters.Add("@" + c.Split('|')[0], OracleDbType.Date);

@@ -130,9 +130,9 @@ namespace Bralezo.DBHelper.SimpleDBH
                     sql += "@" + cols[i].Split('|')[0] + ",";
                 else
                 {
-                    string[] tmp = cols[i].Split('|');
+                    string[] colTypes = cols[i].Split('|');
                     string type = "STR";
-                    if (tmp.Length > 1) type = tmp[1];
+                    if (colTypes.Length > 1) type = colTypes[1];
                     switch (type)
                     {
                         case "DATETIME":
@@ -196,10 +196,10 @@ namespace Bralezo.DBHelper.SimpleDBH
                     sql += cols[i].Split('|')[0] + "=@" + cols[i].Split('|')[0] + "," ;
                 else
                 {
-                    string[] tmp = cols[i].Split('|');
-                    string col = tmp[0];
+                    string[] colTypes = cols[i].Split('|');
+                    string col = colTypes[0];
                     string type = "STR";
-                    if (tmp.Length > 1) type = tmp[1];
+                    if (colTypes.Length > 1) type = colTypes[1];
                     switch (type)
                     {
                         case "DATETIME":

@@ -184,54 +184,54 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns>受影响行数/返回值大于0代表返回值成功</returns>
         public override int Insert(string tableName, string[] cols, object[] vals,bool isP)
         {
-            string s = "INSERT INTO " + tableName + " (";
+            string sql = "INSERT INTO " + tableName + " (";
 
             foreach(string col in cols)
-                s += col.Split('|')[0] + ",";
-            s = s.TrimEnd(',') + ") values (";
+                sql += col.Split('|')[0] + ",";
+            sql = sql.TrimEnd(',') + ") values (";
             for(int i=0; i < cols.Length; i++)
             {
                 if(isP)
-                    s += "@" + cols[i].Split('|')[0] + ",";
+                    sql += "@" + cols[i].Split('|')[0] + ",";
                 else
                 {
-                    string[] cc = cols[i].Split('|');
-                    string ty = "STR";
-                    if(cc.Length > 1) ty = cc[1];
-                    switch(ty)
+                    string[] colTypes = cols[i].Split('|');
+                    string type = "STR";
+                    if(colTypes.Length > 1) type = colTypes[1];
+                    switch(type)
                     {
                         case "DATETIME":
-                            s += "N'"+(vals[i] is DateTime ? ((DateTime)vals[i]).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) : vals[i].ToString()).Replace("'","''")+"',";
+                            sql += "N'"+(vals[i] is DateTime ? ((DateTime)vals[i]).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) : vals[i].ToString()).Replace("'","''")+"',";
                             break;
                         case "BIGINT":
-                            s += NumericLiteral(vals[i])+",";
+                            sql += NumericLiteral(vals[i])+",";
                             break;
                         case "TEXT":
-                            s += "N'"+vals[i].ToString().Replace("'","''")+"',";
+                            sql += "N'"+vals[i].ToString().Replace("'","''")+"',";
                             break;
                         case "MONEY":
-                            s += NumericLiteral(vals[i])+",";
+                            sql += NumericLiteral(vals[i])+",";
                             break;
                         case "INT":
-                            s += NumericLiteral(vals[i])+",";
+                            sql += NumericLiteral(vals[i])+",";
 
                             break;
                         case "DECIMAL":
-                            s += NumericLiteral(vals[i]) + ",";
+                            sql += NumericLiteral(vals[i]) + ",";
                             break;
                         default:
-                            s += "N'"+vals[i].ToString().Replace("'","''")+"',";
+                            sql += "N'"+vals[i].ToString().Replace("'","''")+"',";
                             break;
                     }
                 }
             }
-            s = s.TrimEnd(',');
-            s += ")";
+            sql = sql.TrimEnd(',');
+            sql += ")";
             
             if (!isP)
             {
                 if (!this.inTransAction) this.Open();
-                SqlCommand cmd = new SqlCommand(s, this.conn);
+                SqlCommand cmd = new SqlCommand(sql, this.conn);
                 if (this.inTransAction) cmd.Transaction = this.sqlTrans;
                 int val;
                 try
@@ -247,7 +247,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 return val;
             }
             else
-                return this.Command(s, cols, vals);
+                return this.Command(sql, cols, vals);
         }
         #endregion
 
@@ -288,49 +288,49 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override int Update(string tableName, string[] cols, object[] vals, string whereStr, bool isP)
         {
-            string s = "UPDATE " + tableName + " set ";
+            string sql = "UPDATE " + tableName + " set ";
             for(int i=0; i < cols.Length; i++)
             {
                 if(isP)
-                    s += cols[i].Split('|')[0] + "=@" + cols[i].Split('|')[0] + ",";
+                    sql += cols[i].Split('|')[0] + "=@" + cols[i].Split('|')[0] + ",";
                 else
                 {
-                    string[] cc = cols[i].Split('|');
-                    string ty = "STR";
-                    if (cc.Length > 1) ty = cc[1];
-                    switch(ty)
+                    string[] colTypes = cols[i].Split('|');
+                    string type = "STR";
+                    if (colTypes.Length > 1) type = colTypes[1];
+                    switch(type)
                     {
                         case "DATETIME":
-                            s += cc[0] + "=N'"+(vals[i] is DateTime ? ((DateTime)vals[i]).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) : vals[i].ToString()).Replace("'","''")+"',";
+                            sql += colTypes[0] + "=N'"+(vals[i] is DateTime ? ((DateTime)vals[i]).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) : vals[i].ToString()).Replace("'","''")+"',";
                             break;
                         case "BIGINT":
-                            s += cc[0] + "=" + NumericLiteral(vals[i]) + ",";
+                            sql += colTypes[0] + "=" + NumericLiteral(vals[i]) + ",";
                             break;
                         case "TEXT":
-                            s += cc[0] + "=N'"+vals[i].ToString().Replace("'","''")+"',";
+                            sql += colTypes[0] + "=N'"+vals[i].ToString().Replace("'","''")+"',";
                             break;
                         case "MONEY":
-                            s += cc[0] + "=" + NumericLiteral(vals[i]) + ",";
+                            sql += colTypes[0] + "=" + NumericLiteral(vals[i]) + ",";
                             break;
                         case "INT":
-                            s += cc[0] + "=" + NumericLiteral(vals[i]) + ",";
+                            sql += colTypes[0] + "=" + NumericLiteral(vals[i]) + ",";
                             break;
                         case "DECIMAL":
-                            s += cc[0] + "=" + NumericLiteral(vals[i]) + ",";
+                            sql += colTypes[0] + "=" + NumericLiteral(vals[i]) + ",";
                             break;
                         default:
-                            s += cc[0] + "=N'"+vals[i].ToString().Replace("'","''")+"',";
+                            sql += colTypes[0] + "=N'"+vals[i].ToString().Replace("'","''")+"',";
                             break;
                     }
                 }
             }
-            s = s.TrimEnd(',');
-            if (!string.IsNullOrEmpty(whereStr)) s = s + " where " + whereStr;
+            sql = sql.TrimEnd(',');
+            if (!string.IsNullOrEmpty(whereStr)) sql = sql + " where " + whereStr;
 
             if (!isP)
             {
                 if (!this.inTransAction) this.Open();
-                SqlCommand cmd = new SqlCommand(s, this.conn);
+                SqlCommand cmd = new SqlCommand(sql, this.conn);
                 if (this.inTransAction) cmd.Transaction = this.sqlTrans;
                 int val;
                 try
@@ -346,7 +346,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 return val;
             }
             else
-                return this.Command(s, cols, vals);
+                return this.Command(sql, cols, vals);
         }
         #endregion Update
 
