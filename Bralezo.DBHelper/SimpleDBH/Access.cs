@@ -188,7 +188,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     switch (type)
                     {
                         case "DATETIME":
-                            sql += "N'" + vals[i].ToString().Replace("'", "''") + "',"; ;
+                            sql += "N'" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "BIGINT":
                             sql += NumericLiteral(vals[i], true) + ",";
@@ -288,7 +288,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     switch (type)
                     {
                         case "DATETIME":
-                            sql += colTypes[0] + "=N'" + vals[i].ToString().Replace("'", "''") + "',"; ;
+                            sql += colTypes[0] + "=N'" + vals[i].ToString().Replace("'", "''") + "',";
                             break;
                         case "BIGINT":
                             sql += colTypes[0] + "=" + NumericLiteral(vals[i], true) + ",";
@@ -481,9 +481,8 @@ namespace Bralezo.DBHelper.SimpleDBH
                 }
                 if (returnCls != null)
                 {
-                    foreach (string s in returnCls)
+                    foreach (string cl in returnCls)
                     {
-                        string cl = s;
                         if (cl.IndexOf("|") == -1)
                         {
                             cmd.Parameters.Add("@" + cl, OleDbType.Integer);
@@ -546,8 +545,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 }
                 else
                 {
-                    object[] vs = new object[] { result.ToString() };
-                    return vs;
+                    return new object[] { result.ToString() };
                 }
             }
         }
@@ -790,8 +788,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override DataTable GetDataTable(string sql, string[] cols, object[] vals)
         {
-            DataSet ds = Search(sql, cols, vals);
-            return ds.Tables[0];
+            return Search(sql, cols, vals).Tables[0];
         }
 
         /// <summary>
@@ -805,8 +802,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns></returns>
         public override DataTable GetDataTable(string sql, string[] cols, object[] vals, int startIndex, int pageSize)
         {
-            DataSet ds = Search(sql, cols, vals, startIndex, pageSize);
-            return ds.Tables[0];
+            return Search(sql, cols, vals, startIndex, pageSize).Tables[0];
         } 
         #endregion
 

@@ -353,7 +353,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     if (cl.IndexOf("|") == -1)
                     {
                         cmd.Parameters.Add("@" + cl, MySqlDbType.VarChar);
-                        cmd.Parameters["@" + cl].Value = vas[i] == null ? null : vas[i];
+                        cmd.Parameters["@" + cl].Value = vas[i];
                     }
                     else
                     {
@@ -390,7 +390,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                                 cmd.Parameters.Add("@" + colName, MySqlDbType.VarChar);
                                 break;
                         }
-                        cmd.Parameters["@" + colName].Value = vas[i] == null ? null : vas[i];
+                        cmd.Parameters["@" + colName].Value = vas[i];
                     }
                 }
 
@@ -664,8 +664,8 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns>返回数据表</returns>
         public override DataTable GetDataTable(string sql)
         {
-            DataSet dss = this.Search(sql);
-            return dss.Tables.Count > 0 ? dss.Tables[0] : null;
+            DataSet ds = this.Search(sql);
+            return ds.Tables.Count > 0 ? ds.Tables[0] : null;
         }
 
         /// <summary>
@@ -781,10 +781,9 @@ namespace Bralezo.DBHelper.SimpleDBH
                 {
                     string colName = columnList[i].Split('|')[0];
                     string colType = columnList[i].Split('|').Length <= 1 ? "STR" : columnList[i].Split('|')[1];
-                    string type = colType;
                     para = string.Format("@v_{0}_{1}", colName, cols * j + i);
                     MySqlParameter parameter = null;
-                    switch (type.ToUpper())
+                    switch (colType.ToUpper())
                     {
                         case "DATETIME":
                             parameter = new MySqlParameter(para, MySqlDbType.DateTime);

@@ -735,9 +735,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         public override int GetRecordCount(string sql)
         {
 
-            object x = GetDataRow(sql)[0];
-
-            return int.Parse(x.ToString());
+            return int.Parse(GetDataRow(sql)[0].ToString());
 
         }
         /// <summary>

@@ -17,7 +17,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         public override int Command(string sql)
         {
             if (!this.inTransAction) this.Open();
-            int id = 0;
+            int result = 0;
 
             try
             {
@@ -26,7 +26,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                     cmd.Connection = this.conn;
                     cmd.CommandText = sql;
                     if (inTransAction) cmd.Transaction = this.sqlTrans;
-                    id = cmd.ExecuteNonQuery();
+                    result = cmd.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
@@ -39,7 +39,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 if (!this.inTransAction) this.Close();
             }
 
-            return id;
+            return result;
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Bralezo.DBHelper.SimpleDBH
         /// <returns>受影响行数</returns>
         public override object[] Command(string sql, string[] cls, object[] vas, string[] returnCls)
         {
-            int id = 0;
+            int result = 0;
 
             if (!(cls.Length == vas.Length)) throw new Exception("字段与字段值长度不相等");
             using (SQLiteCommand cmd = new SQLiteCommand())
@@ -85,7 +85,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 {
                     if (this.inTransAction) cmd.Transaction = this.sqlTrans;
                     if (!this.inTransAction) this.Open();
-                    id = cmd.ExecuteNonQuery();
+                    result = cmd.ExecuteNonQuery();
                 }
                 catch (Exception ex)
                 {
@@ -95,7 +95,7 @@ namespace Bralezo.DBHelper.SimpleDBH
                 {
                     if (!this.inTransAction) this.Close();
                 }
-                return new object[] { id.ToString() };
+                return new object[] { result.ToString() };
             }
         }
         #endregion

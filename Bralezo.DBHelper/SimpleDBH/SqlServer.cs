@@ -882,9 +882,7 @@ namespace Bralezo.DBHelper.SimpleDBH
             #endregion
 
 
-            DataTable dt = GetDataTable(sb.ToString());
-
-            return dt;
+            return GetDataTable(sb.ToString());
         }
 
         #endregion 获取连续数据行 GetDataTable（和后面的GetDataRow相对应）

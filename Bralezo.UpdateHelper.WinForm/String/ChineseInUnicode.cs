@@ -17,8 +17,7 @@ namespace Bralezo.UpdateHelper.WinForm.String
             for (int i = 0; i < chars.Length; i++)
             {
                 byte[] bts = Encoding.Unicode.GetBytes(chars[i].ToString());
-                string temp = "\\u" + bts[1].ToString("X2") + bts[0].ToString("X2");
-                newText += temp;
+                newText += "\\u" + bts[1].ToString("X2") + bts[0].ToString("X2");
             }
             return newText;
         }
@@ -34,17 +33,16 @@ namespace Bralezo.UpdateHelper.WinForm.String
             string tmpText = srcText;
             // The input is read in fixed six-character blocks; a partial block at the end is
             // dropped, and any text that is not an escape throws FormatException.
-            int temp1 = srcText.Length / 6;
-            for (int j = 0; j <= temp1 - 1; j++)
+            int blockCount = srcText.Length / 6;
+            for (int j = 0; j <= blockCount - 1; j++)
             {
-                string p1 = "";
-                p1 = tmpText.Substring(0, 6).Substring(2);
+                string hex = tmpText.Substring(0, 6).Substring(2);
 
                 tmpText = tmpText.Substring(6);
                 byte[] bts = new byte[2];
                 // The hex pair goes into the high byte, reversing the swap in StringToUnicode.
-                bts[1] = byte.Parse(int.Parse(p1.Substring(0, 2), System.Globalization.NumberStyles.HexNumber).ToString());
-                bts[0] = byte.Parse(int.Parse(p1.Substring(2, 2), System.Globalization.NumberStyles.HexNumber).ToString());
+                bts[1] = byte.Parse(hex.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                bts[0] = byte.Parse(hex.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                 newText += Encoding.Unicode.GetString(bts);
             }
             return newText;

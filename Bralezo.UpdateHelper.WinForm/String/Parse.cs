@@ -94,8 +94,7 @@ namespace Bralezo.UpdateHelper.WinForm.String
                 {
                     // Example: with "[" and "]" on "a[bc]d[e]", this returns "bc" and then "e",
                     // each wrapped in returnStartStr and returnEndStr.
-                    string temp = string.Format("{0}{1}{2}", returnStartStr, destString.Substring(s + startStr.Length, e - s - startStr.Length), returnEndStr);
-                    backList.Add(temp);
+                    backList.Add(string.Format("{0}{1}{2}", returnStartStr, destString.Substring(s + startStr.Length, e - s - startStr.Length), returnEndStr));
 
                     if (returnFirst)
                     {
@@ -143,32 +142,32 @@ namespace Bralezo.UpdateHelper.WinForm.String
                 {
                     return html;
                 }
-                string starTag = "<a ";
+                string startTag = "<a ";
                 string endTag = ">";
 
                 // Only the search is lower-cased, so "<A " is found too, while Substring still
                 // reads the original case, because lower-casing keeps the index positions.
-                int stag = html.ToLower().IndexOf(starTag);
+                int stag = html.ToLower().IndexOf(startTag);
                 ArrayList arr = new ArrayList();
-                int tmp = 0;
+                int passes = 0;
                 while (stag >= 0)
                 {
-                    int etag = html.ToLower().IndexOf(endTag, stag + starTag.Length);
+                    int etag = html.ToLower().IndexOf(endTag, stag + startTag.Length);
                     if (etag > stag)
                     {
                         arr.Add(html.Substring(stag, etag - stag + endTag.Length));
-                        stag = html.ToLower().IndexOf(starTag, etag + endTag.Length);
+                        stag = html.ToLower().IndexOf(startTag, etag + endTag.Length);
                     }
                     else
                     {
                         // An unclosed "<a " is stepped past so the loop moves forward instead of
                         // repeating the same position.
-                        stag += starTag.Length;
+                        stag += startTag.Length;
                     }
-                    tmp++;
+                    passes++;
                     // The scan is capped at 500 passes, so any opening tags after that point are
                     // left in the text.
-                    if (tmp >= 500)
+                    if (passes >= 500)
                     {
                         stag = -1;
                     }
