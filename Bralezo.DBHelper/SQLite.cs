@@ -4,9 +4,9 @@ using Bralezo.DBHelper.SimpleDBH;
 
 namespace Bralezo.DBHelper
 {
-    class SqlLite
+    class SQLite
     {
-        public SqlLite()
+        public SQLite()
         {
             
         }
